@@ -57,6 +57,7 @@ namespace YeApkBatchRename
                             errors.Add("7za执行ExitCode：" + result.ExitCode);
                             errors.Add("7za执行返回内容：");
                             errors.Add(result.OutputString);
+                            Directory.Delete(apkCertFileTempPath, true);
                             errorCount++;
                             continue;
                         }
@@ -86,6 +87,7 @@ namespace YeApkBatchRename
                             errors.Add("Keytool执行ExitCode：" + result.ExitCode);
                             errors.Add("Keytool执行返回内容：");
                             errors.Add(result.OutputString);
+                            Directory.Delete(apkCertFileTempPath, true);
                             errorCount++;
                             continue;
                         }
@@ -120,14 +122,14 @@ namespace YeApkBatchRename
                         }
                         apkCertOwnerUnitNumber = tempApkCertOwnerUnitNumber.ToLower();
 
-                        // Reached only on success; the earlier continue statements leave the
-                        // temporary folder behind.
+                        // The count checks above leave the temporary folder behind, as the log
+                        // names it.
                         Directory.Delete(apkCertFileTempPath, true);
                         // END
                         // 获取证书用户和序列号：结束
 
                         // 获取应用包名版本名字：开始
-                        string apkTempFile = apkFilePath.Replace(Path.GetFileName(apkFilePath), Path.GetRandomFileName() + ".apk");
+                        string apkTempFile = Path.Combine(Path.GetDirectoryName(apkFilePath), Path.GetRandomFileName() + ".apk");
                         // From here apkFilePath names the temporary file, so every failure path
                         // must move it back to apkFilePathOld.
                         File.Move(apkFilePath, apkTempFile);
@@ -199,7 +201,7 @@ namespace YeApkBatchRename
                         // name_2.apk, and so on, each time built from the unsuffixed path.
                         while (File.Exists(newApkFilePath))
                         {
-                            newApkFilePath = _newApkFilePath.Replace(Path.GetExtension(_newApkFilePath), "_" + repeatedIndex++ + Path.GetExtension(_newApkFilePath));
+                            newApkFilePath = Path.ChangeExtension(_newApkFilePath, null) + "_" + repeatedIndex++ + Path.GetExtension(_newApkFilePath);
                         }
 
                         File.Move(apkFilePath, newApkFilePath);
@@ -214,7 +216,7 @@ namespace YeApkBatchRename
                 catch (Exception exp)
                 {
                     // If the exception came before the temporary rename, apkFilePath still equals
-                    // the original path, and this move throws out of the loop.
+                    // the original path, and this move leaves the file where it is.
                     File.Move(apkFilePath, apkFilePathOld);
                     errors.Add("未知异常:");
                     errors.Add(exp.ToString());
@@ -248,7 +250,7 @@ namespace YeApkBatchRename
 
         private void MainForm_DragDrop(object sender, DragEventArgs e)
         {
-            if (!e.Data.GetDataPresent(DataFormats.FileDrop))
+            if (!e.Data.GetDataPresent(DataFormats.FileDrop) || backgroundWorker1.IsBusy)
                 return;
 
             string[] filePaths = (string[])e.Data.GetData(DataFormats.FileDrop);

@@ -48,16 +48,27 @@ namespace YeApkBatchRename.Tests
         {
             Process program = Start();
             WaitForWindow("SyteRix");
-            Process dragSource = Process.Start("mono", new[] { Path.Combine(Root, "tests/DragSource/bin/Debug/net48/DragSource.exe"), Apk("alpha.apk"), Apk("beta.apk") });
-            WaitForWindow("^drag$");
-            string[] center = Xdotool("getdisplaygeometry").Split(' ').Select(size => (int.Parse(size) / 2).ToString()).ToArray();
-            Xdotool("mousemove", "20", "20", "mousedown", "1", "mousemove", "60", "60", "sleep", "0.3", "mousemove", center[0], "100", "sleep", "0.3",
-                "mousemove", center[0], center[1], "sleep", "0.3", "mousemove", center[0], center[1], "sleep", "0.3", "mouseup", "1");
+            Process dragSource = DragSource(Apk("alpha.apk"), Apk("beta.apk"));
+            DragToScreenCenter();
 
             bool exited = PressBoxesUntilExit(program, 60);
             dragSource.Kill();
             Assert.True(exited);
             Assert.Equal(new[] { BetaName, AlphaName }, ApkNames());
+
+            // 批处理进行中拖放的文件被忽略，进度照常走到最后一个文件。
+            dragSource = DragSource(Apk("gamma.apk"));
+            program = Start(Enumerable.Range(1, 40).Select(i => Apk("alpha.apk", i + ".apk")).ToArray());
+            WaitForWindow("SyteRix");
+            DragToScreenCenter();
+            WaitForWindow("^40/40$");
+            bool progressEnded = Xdotool("search", "--onlyvisible", "--name", "^40/40$").Length > 0;
+            exited = PressBoxesUntilExit(program, 60);
+            dragSource.Kill();
+            Assert.True(progressEnded);
+            Assert.True(exited);
+            Assert.Equal(43, ApkNames().Length);
+            Assert.Contains("gamma.apk", ApkNames());
         }
 
         [Fact]
@@ -130,6 +141,20 @@ namespace YeApkBatchRename.Tests
                 }
             }
             return true;
+        }
+
+        private static Process DragSource(params string[] apks)
+        {
+            Process dragSource = Process.Start("mono", new[] { Path.Combine(Root, "tests/DragSource/bin/Debug/net48/DragSource.exe") }.Concat(apks));
+            WaitForWindow("^drag$");
+            return dragSource;
+        }
+
+        private static void DragToScreenCenter()
+        {
+            string[] center = Xdotool("getdisplaygeometry").Split(' ').Select(size => (int.Parse(size) / 2).ToString()).ToArray();
+            Xdotool("mousemove", "20", "20", "mousedown", "1", "mousemove", "60", "60", "sleep", "0.3", "mousemove", center[0], "100", "sleep", "0.3",
+                "mousemove", center[0], center[1], "sleep", "0.3", "mousemove", center[0], center[1], "sleep", "0.3", "mouseup", "1");
         }
 
         private static void WaitForWindow(string name)
