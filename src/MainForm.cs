@@ -94,33 +94,33 @@ namespace YeApkBatchRename
 
                         // Tries progressively looser patterns: a name ending in "N=" followed by a
                         // comma, then up to the line end, then any first attribute value.
-                        string apkCertOwnerUnit = Regex.Match(result.OutputString, @"N=([^=\n]+),").Groups[1].Value;
-                        if (string.IsNullOrEmpty(apkCertOwnerUnit))
+                        string apkCertOwner = Regex.Match(result.OutputString, @"N=([^=\n]+),").Groups[1].Value;
+                        if (string.IsNullOrEmpty(apkCertOwner))
                         {
-                            apkCertOwnerUnit = Regex.Match(result.OutputString, @"N=([^=\n]+)").Groups[1].Value;
+                            apkCertOwner = Regex.Match(result.OutputString, @"N=([^=\n]+)").Groups[1].Value;
                         }
-                        if (string.IsNullOrEmpty(apkCertOwnerUnit))
+                        if (string.IsNullOrEmpty(apkCertOwner))
                         {
-                            apkCertOwnerUnit = Regex.Match(result.OutputString, @"=([^=\n]+),").Groups[1].Value;
+                            apkCertOwner = Regex.Match(result.OutputString, @"=([^=\n]+),").Groups[1].Value;
                         }
-                        if (string.IsNullOrEmpty(apkCertOwnerUnit))
+                        if (string.IsNullOrEmpty(apkCertOwner))
                         {
-                            apkCertOwnerUnit = Regex.Match(result.OutputString, @"=([^=\n]+)\n").Groups[1].Value;
+                            apkCertOwner = Regex.Match(result.OutputString, @"=([^=\n]+)\n").Groups[1].Value;
                         }
 
                         // Picks the first line ending in 32 colon-separated byte pairs, which is a
                         // 256-bit fingerprint.
-                        string apkCertOwnerUnitNumber = Regex.Match(result.OutputString, @"([0-9A-Za-z]{2}(:[0-9A-Za-z]{2}){31})\n").Groups[1].Value;
-                        string tempApkCertOwnerUnitNumber = "";
-                        apkCertOwnerUnitNumber = apkCertOwnerUnitNumber.Replace(":", "");
+                        string apkCertFingerprint = Regex.Match(result.OutputString, @"([0-9A-Za-z]{2}(:[0-9A-Za-z]{2}){31})\n").Groups[1].Value;
+                        string tempApkCertFingerprint = "";
+                        apkCertFingerprint = apkCertFingerprint.Replace(":", "");
                         // Takes every eighth hex digit of the 64 digits, giving an 8-character
                         // code; e.g. digits 0, 8, 16 … 56. If no fingerprint matched, the indexing
                         // throws and the file is counted as failed.
                         for (int j = 0; j < 8; j++)
                         {
-                            tempApkCertOwnerUnitNumber += apkCertOwnerUnitNumber[j * 8];
+                            tempApkCertFingerprint += apkCertFingerprint[j * 8];
                         }
-                        apkCertOwnerUnitNumber = tempApkCertOwnerUnitNumber.ToLower();
+                        apkCertFingerprint = tempApkCertFingerprint.ToLower();
 
                         // The count checks above leave the temporary folder behind, as the log
                         // names it.
@@ -186,7 +186,7 @@ namespace YeApkBatchRename
                         // 获取应用包名版本名字：结束
 
                         // 重命名：开始
-                        string newFileName = _config.NewFileNamePattern.Replace("{应用包名}", appPackageName).Replace("{应用名字}", appLabel).Replace("{版本名字}", appVersionName).Replace("{APP证书用户}", apkCertOwnerUnit).Replace("{APP证书序列号}", apkCertOwnerUnitNumber);
+                        string newFileName = _config.NewFileNamePattern.Replace("{应用包名}", appPackageName).Replace("{应用名字}", appLabel).Replace("{版本名字}", appVersionName).Replace("{APP证书用户}", apkCertOwner).Replace("{APP证书序列号}", apkCertFingerprint);
                         // Placeholder values may contain characters that are invalid in file
                         // names; each is replaced by a space.
                         foreach (var item in Path.GetInvalidFileNameChars())
