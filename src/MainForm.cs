@@ -196,12 +196,12 @@ namespace YeApkBatchRename
 
                         string newApkFilePath = Path.Combine(Path.GetDirectoryName(apkFilePath), newFileName + ".apk");
                         int repeatedIndex = 1;
-                        string _newApkFilePath = newApkFilePath;
+                        string unsuffixedApkFilePath = newApkFilePath;
                         // On a name clash, the suffix is placed before ".apk": name_1.apk,
                         // name_2.apk, and so on, each time built from the unsuffixed path.
                         while (File.Exists(newApkFilePath))
                         {
-                            newApkFilePath = Path.ChangeExtension(_newApkFilePath, null) + "_" + repeatedIndex++ + Path.GetExtension(_newApkFilePath);
+                            newApkFilePath = Path.ChangeExtension(unsuffixedApkFilePath, null) + "_" + repeatedIndex++ + Path.GetExtension(unsuffixedApkFilePath);
                         }
 
                         File.Move(apkFilePath, newApkFilePath);
